@@ -439,7 +439,7 @@ namespace Ralsario.RogueCleaner
                                             residueDetail.Append("· ").Append(current.DisplayName)
                                                 .Append("：清掉 ").Append(residueReport.CleanedCount).Append(" 项残留");
                                             if (residueReport.FreedBytes > 0)
-                                                residueDetail.Append("，释放 ").Append(ResidueCleaner.FormatSize(residueReport.FreedBytes));
+                                                residueDetail.Append("，释放 ").Append(InstalledAppScanner.FormatSize(residueReport.FreedBytes));
                                             residueDetail.Append('\n');
                                         }
                                     }
@@ -489,7 +489,7 @@ namespace Ralsario.RogueCleaner
                 report.Append("· 发现残留：").Append(residueTotal).Append(" 项\n");
                 report.Append("· 已清理：").Append(residueCleaned).Append(" 项\n");
                 if (residueFreed > 0)
-                    report.Append("· 释放空间：").Append(ResidueCleaner.FormatSize(residueFreed)).Append('\n');
+                    report.Append("· 释放空间：").Append(InstalledAppScanner.FormatSize(residueFreed)).Append('\n');
                 if (residueDetail.Length > 0)
                     report.Append("\n明细：\n").Append(residueDetail.ToString().TrimEnd());
             }
