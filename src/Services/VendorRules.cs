@@ -474,7 +474,7 @@ namespace Ralsario.RogueCleaner.Services
                 Snark = "日常要用的沟通工具，留着吧。",
                 Patterns = new[]
                 {
-                    "微信", "WeChat", "QQ", "TIM", "钉钉", "DingTalk", "飞书", "Feishu",
+                    "微信", "WeChat", "QQ", "Tencent\\TIM", "钉钉", "DingTalk", "飞书", "Feishu",
                     "企业微信", "WeCom", "腾讯会议", "Tencent Meeting", "Zoom"
                 },
                 Strong = System.Array.Empty<string>()
@@ -690,8 +690,9 @@ namespace Ralsario.RogueCleaner.Services
             var reasons = new List<string>();
             bool isSystem = false;
 
-            // 1a) 名字命中系统组件关键字
-            if (ContainsAny(name, SystemComponentKeys))
+            // 1a) 名字命中系统组件关键字（高风险家族点名的，如 "Windows优化大师"，不算）
+            if (ContainsAny(name, SystemComponentKeys)
+                && !Families.Any(f => f.BaseRisk == RiskLevel.High && ContainsAny(name, f.Patterns)))
             {
                 isSystem = true;
             }

@@ -25,15 +25,13 @@ namespace Ralsario.RogueCleaner
                 string okFlag = ArgValue(e.Args, "--scan-report");
                 if (!string.IsNullOrWhiteSpace(okFlag))
                 {
-                    WriteScanReport(okFlag);
-                    Shutdown(0);
+                    Shutdown(WriteScanReport(okFlag) ? 0 : 1);
                     return;
                 }
                 string deepFlag = ArgValue(e.Args, "--deep-report");
                 if (!string.IsNullOrWhiteSpace(deepFlag))
                 {
-                    WriteDeepReport(deepFlag);
-                    Shutdown(0);
+                    Shutdown(WriteDeepReport(deepFlag) ? 0 : 1);
                     return;
                 }
                 string shotFlag = ArgValue(e.Args, "--screenshot");
@@ -64,7 +62,7 @@ namespace Ralsario.RogueCleaner
             return null;
         }
 
-        private static void WriteScanReport(string outPath)
+        private static bool WriteScanReport(string outPath)
         {
             var sb = new StringBuilder();
             try
@@ -115,8 +113,9 @@ namespace Ralsario.RogueCleaner
                 if (!string.IsNullOrWhiteSpace(dir) && !Directory.Exists(dir))
                     Directory.CreateDirectory(dir);
                 File.WriteAllText(outPath, sb.ToString(), new UTF8Encoding(true));
+                return true;
             }
-            catch { }
+            catch { return false; }
         }
 
         /// <summary>自测：普通扫描与深度扫描结束后分别截取主界面。</summary>
@@ -189,7 +188,7 @@ namespace Ralsario.RogueCleaner
         }
 
         /// <summary>无界面写出深度扫描报告：已安装软件 + 无主组件 + 残留演练（只读，不删除）</summary>
-        private static void WriteDeepReport(string outPath)
+        private static bool WriteDeepReport(string outPath)
         {
             var sb = new StringBuilder();
             try
@@ -283,8 +282,9 @@ namespace Ralsario.RogueCleaner
                 if (!string.IsNullOrWhiteSpace(dir) && !Directory.Exists(dir))
                     Directory.CreateDirectory(dir);
                 File.WriteAllText(outPath, sb.ToString(), new UTF8Encoding(true));
+                return true;
             }
-            catch { }
+            catch { return false; }
         }
 
         private static string Clean(string s)

@@ -56,14 +56,20 @@ namespace Ralsario.RogueCleaner.Tests
         {
             var trusted = new AppItem { DisplayName = "2345看图王", Publisher = "2345.com" };
             var system = new AppItem { DisplayName = "Microsoft Visual C++ 2015 Redistributable" };
+            var optimizer = new AppItem { DisplayName = "Windows优化大师" };
+            var activator = new AppItem { DisplayName = "Windows 激活工具" };
             VendorRules.Classify(trusted);
             VendorRules.Classify(system);
+            VendorRules.Classify(optimizer);
+            VendorRules.Classify(activator);
 
             Assert.Equal(RiskLevel.None, trusted.Risk);
             Assert.Equal("可信软件", trusted.FamilyName);
             Assert.False(trusted.IsSystemComponent);
             Assert.Equal(RiskLevel.None, system.Risk);
             Assert.True(system.IsSystemComponent);
+            Assert.Equal(RiskLevel.High, optimizer.Risk);
+            Assert.Equal("crack-tool", activator.FamilyId);
         }
 
         [Fact]

@@ -403,8 +403,8 @@ namespace Ralsario.RogueCleaner
                             lock (log) log.AppendLine(msg);
                         });
 
-                        // —— 彻底清理残留 ——
-                        if (deepClean)
+                        // —— 彻底清理残留（只在卸载成功后；失败或待手动完成的软件还在用这些文件）——
+                        if (deepClean && result.Success)
                         {
                             try
                             {

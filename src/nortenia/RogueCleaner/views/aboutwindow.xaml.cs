@@ -33,7 +33,9 @@ namespace Ralsario.RogueCleaner.Views
             try
             {
                 target.BringIntoView();
-                Scroller.ScrollToVerticalOffset(Scroller.VerticalOffset - 60);
+                // BringIntoView 只是排队滚动，等布局按新位置更新后再往回留 60 像素
+                Dispatcher.BeginInvoke(new System.Action(() => Scroller.ScrollToVerticalOffset(Scroller.VerticalOffset - 60)),
+                    System.Windows.Threading.DispatcherPriority.Loaded);
             }
             catch { }
         }
