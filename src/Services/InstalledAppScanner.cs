@@ -152,8 +152,8 @@ namespace Ralsario.RogueCleaner.Services
 
             long size = 0;
             object es = sub.GetValue("EstimatedSize");
-            if (es is int) { int si = (int)es; size = si; }
-            else if (es is long) { long sl = (long)es; size = sl; }
+            if (es is int) size = (int)es;
+            else if (es is long) size = (long)es;
 
             string hiveName = hive == RegistryHive.LocalMachine ? "HKLM" : "HKCU";
             string viewName = view == RegistryView.Registry64 ? "64" : "32";
@@ -447,10 +447,9 @@ namespace Ralsario.RogueCleaner.Services
         {
             if (string.IsNullOrWhiteSpace(s)) return "";
             StringBuilder sb = new StringBuilder();
-            string low = s;
-            for (int i = 0; i < low.Length; i++)
+            for (int i = 0; i < s.Length; i++)
             {
-                char c = low[i];
+                char c = s[i];
                 if (char.IsLetterOrDigit(c)) sb.Append(char.ToLowerInvariant(c));
             }
             return sb.ToString();
