@@ -521,12 +521,12 @@ namespace Ralsario.RogueCleaner.Services
                     foreach (var p in fam.Patterns)
                     {
                         if (string.IsNullOrWhiteSpace(p)) continue;
-                        var lower = (item.DisplayName + "|" + item.Publisher + "|" + item.InstallLocation + "|" + item.UninstallString).IndexOf(p, StringComparison.OrdinalIgnoreCase);
-                        if (lower >= 0)
+                        var at = (item.DisplayName + "|" + item.Publisher + "|" + item.InstallLocation + "|" + item.UninstallString).IndexOf(p, StringComparison.OrdinalIgnoreCase);
+                        if (at >= 0)
                         {
                             Add(p);
                             // 以数字开头的 pattern 再追加其数字前缀，如 "2345浏览器" -> "2345"
-                            if (p.Length > 3 && ContainsAllDigits(p))
+                            if (p.Length > 3 && StartsWithDigit(p))
                             {
                                 int d = 0;
                                 while (d < p.Length && char.IsDigit(p[d])) d++;
@@ -601,7 +601,7 @@ namespace Ralsario.RogueCleaner.Services
             return allDigit || allLetter;
         }
 
-        private static bool ContainsAllDigits(string s)
+        private static bool StartsWithDigit(string s)
         {
             bool any = false;
             foreach (var c in s) { if (!char.IsDigit(c)) break; any = true; }
