@@ -22,10 +22,10 @@ namespace Ralsario.RogueCleaner
 
             if (e != null && e.Args != null)
             {
-                string okFlag = ArgValue(e.Args, "--scan-report");
-                if (!string.IsNullOrWhiteSpace(okFlag))
+                string scanFlag = ArgValue(e.Args, "--scan-report");
+                if (!string.IsNullOrWhiteSpace(scanFlag))
                 {
-                    Shutdown(WriteScanReport(okFlag) ? 0 : 1);
+                    Shutdown(WriteScanReport(scanFlag) ? 0 : 1);
                     return;
                 }
                 string deepFlag = ArgValue(e.Args, "--deep-report");
