@@ -187,8 +187,7 @@ namespace Ralsario.RogueCleaner
                                        || Contains(x.FamilyName, keyword));
             }
 
-            int riskIndex = CmbRisk.SelectedIndex;
-            switch (riskIndex)
+            switch (CmbRisk.SelectedIndex)
             {
                 case 1: view = view.Where(x => x.Risk == RiskLevel.High); break;
                 case 2: view = view.Where(x => x.Risk == RiskLevel.High || x.Risk == RiskLevel.Mid); break;
@@ -297,7 +296,7 @@ namespace Ralsario.RogueCleaner
             {
                 try
                 {
-                    Services.Uninstaller.SplitCommand(item.UninstallString, out var exe, out _);
+                    Uninstaller.SplitCommand(item.UninstallString, out var exe, out _);
                     if (!string.IsNullOrWhiteSpace(exe) && System.IO.File.Exists(exe))
                         dir = System.IO.Path.GetDirectoryName(exe);
                 }
